@@ -26,7 +26,7 @@ namespace UkrainianDocumentProcessorLauncher
  string exeDirectory = Path.GetDirectoryName(exePath);
  
  Console.WriteLine($"🔍 Application directory: {exeDirectory}");
- Console.WriteLine($"🔍 Looking for launcher files...");
+ Console.WriteLine("🔍 Looking for launcher files...");
  
  // Check for different possible launcher files
  string[] possibleLaunchers = {
@@ -53,7 +53,7 @@ namespace UkrainianDocumentProcessorLauncher
  string packageJson = Path.Combine(exeDirectory, "package.json");
  if (File.Exists(packageJson))
  {
- Console.WriteLine($"✅ Found Node.js project (package.json)");
+ Console.WriteLine("✅ Found Node.js project (package.json)");
  LaunchWithNpm(exeDirectory);
  return;
  }
@@ -174,7 +174,7 @@ namespace UkrainianDocumentProcessorLauncher
  Console.WriteLine("🚀 Starting Node.js application...");
  Console.ResetColor();
  Console.WriteLine($"   Directory: {appDirectory}");
- Console.WriteLine($"   Command: npm start");
+ Console.WriteLine("   Command: npm start");
  Console.WriteLine();
  
  try
